@@ -1,0 +1,116 @@
+using System;
+using System.Reflection;
+using Microsoft.Win32;
+
+public static class ConfigHandler
+{
+	public static string RegKeyPolicyBase = @"SOFTWARE\Policies\RalreZa\unknown";
+
+	public static void GetConfiguration
+	(
+		Type configClass,
+		bool logConfig = false
+	)
+	{
+		GetValuesFromRegistry(configClass, logConfig);
+	}
+
+	private static void GetValuesFromRegistry
+	(
+		Type configClass,
+		bool logConfig = false
+	)
+	{
+		PropertyInfo[] properties = configClass.GetProperties();
+		// A missing key leaves every property at its default value.
+		RegistryKey hklm = Registry.LocalMachine.OpenSubKey(RegKeyPolicyBase);
+		if (hklm != null)
+		{
+			try
+			{
+				foreach (PropertyInfo property in properties)
+				{
+					object value = hklm.GetValue(property.Name);
+					if (value != null)
+					{
+						// Registry strings are assigned directly; any other value is read as a
+						// DWORD integer.
+						if (value.GetType() == typeof(string))
+						{
+							// The target argument is ignored for static properties, so the Type
+							// passed here only fills that slot.
+							property.SetValue(typeof(string), value);
+						}
+						else if (property.PropertyType == typeof(bool))
+						{
+							// A DWORD of 1 gives true; 0 or any other number gives false.
+							property.SetValue(typeof(bool), ((int)value) == 1);
+						}
+						else
+						{
+							property.SetValue(typeof(int), ((int)value));
+						}
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				if (logConfig)
+				{
+					LogWriter.Info("Cannot read configuration from registry, using default values: " + e.Message);
+				}
+			}
+		}
+		else if (logConfig)
+		{
+			LogWriter.Info("Cannot read configuration from registry, using default values.");
+		}
+
+		if (logConfig)
+		{
+			foreach (var property in properties)
+			{
+				LogWriter.Info(string.Format("Configuration: {0} = {1}", property.Name,
+					property.GetValue(property.PropertyType)));
+			}
+		}
+	}
+
+	public static void StoreConfiguration()
+	{
+		SetValuesToRegistry(typeof(ConfigHandler));
+	}
+
+	private static void SetValuesToRegistry
+	(
+		Type typeOf
+	)
+	{
+		PropertyInfo[] properties = typeOf.GetProperties();
+		try
+		{
+			// Opens the key writable, creating it first when absent.
+			RegistryKey hklm = Registry.LocalMachine.OpenSubKey(RegKeyPolicyBase, RegistryKeyPermissionCheck.ReadWriteSubTree) ?? Registry.LocalMachine.CreateSubKey(RegKeyPolicyBase, RegistryKeyPermissionCheck.ReadWriteSubTree);
+			foreach (var property in properties)
+			{
+				if (property.PropertyType == typeof(string))
+				{
+					hklm.SetValue(property.Name, property.GetValue(typeof(string)), RegistryValueKind.String);
+				}
+				else if (property.PropertyType == typeof(bool))
+				{
+					// Booleans are stored as DWORD 1 or 0 to match the read side.
+					hklm.SetValue(property.Name, (bool)property.GetValue(typeof(bool)) ? 1 : 0, RegistryValueKind.DWord);
+				}
+				else
+				{
+					hklm.SetValue(property.Name, property.GetValue(typeof(int)), RegistryValueKind.DWord);
+				}
+			}
+		}
+		catch (Exception e)
+		{
+			LogWriter.Error("Cannot write configuration to registry: " + e.Message);
+		}
+	}
+}
