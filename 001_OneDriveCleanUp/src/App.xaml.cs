@@ -8,6 +8,7 @@ namespace OneDriveCleanUp
         protected override void OnStartup (StartupEventArgs e)
         {
             base.OnStartup(e);
+            ConfigHandler.RegKeyPolicyBase = @"SOFTWARE\Policies\RalreZa\OneDriveCleanUp";
 
             SystemEvents.SessionEnding += new SessionEndingEventHandler(SystemEvents_SessionEnding);
         }

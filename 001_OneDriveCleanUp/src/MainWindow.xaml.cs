@@ -27,7 +27,7 @@ namespace OneDriveCleanUp
 
         private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-
+            Starter.mainWindow = this;
         }
 
         public async Task Loop()
