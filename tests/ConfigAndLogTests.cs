@@ -95,6 +95,22 @@ public class ConfigAndLogTests : IDisposable
     }
 
     [Fact]
+    public void StoredConfigurationReadsBack()
+    {
+        ToolConfig.Name = "stored";
+        ToolConfig.Flag = true;
+        ToolConfig.Count = 42;
+        ConfigHandler.StoreConfiguration(typeof(ToolConfig));
+        ToolConfig.Name = "changed";
+        ToolConfig.Flag = false;
+        ToolConfig.Count = 0;
+        ConfigHandler.GetConfiguration(typeof(ToolConfig));
+        Assert.Equal("stored", ToolConfig.Name);
+        Assert.True(ToolConfig.Flag);
+        Assert.Equal(42, ToolConfig.Count);
+    }
+
+    [Fact]
     public void EntriesCarryTimeCategoryAndIndentedLines()
     {
         LogWriter.Info("one");

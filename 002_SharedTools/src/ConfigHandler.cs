@@ -76,9 +76,12 @@ public static class ConfigHandler
 		}
 	}
 
-	public static void StoreConfiguration()
+	public static void StoreConfiguration
+	(
+		Type configClass
+	)
 	{
-		SetValuesToRegistry(typeof(ConfigHandler));
+		SetValuesToRegistry(configClass);
 	}
 
 	private static void SetValuesToRegistry
