@@ -68,6 +68,11 @@ namespace OneDriveCleanUp
                         Application.Current.MainWindow.Hide();
                     }
                 }
+                else if (this.Terminate)
+                {
+                    LogWriter.Info("Application finished");
+                    Application.Current.Shutdown();
+                }
 
                 // Waits RunEachMinutes minutes even when disabled, so settings are still re-read
                 // each cycle; 5 gives 300000 ms, 0 gives no wait, and values above 35791 overflow
