@@ -60,6 +60,7 @@ public static class ConfigHandler
 					LogWriter.Info("Cannot read configuration from registry, using default values: " + e.Message);
 				}
 			}
+			hklm.Close();
 		}
 		else if (logConfig)
 		{
@@ -110,6 +111,7 @@ public static class ConfigHandler
 					hklm.SetValue(property.Name, property.GetValue(typeof(int)), RegistryValueKind.DWord);
 				}
 			}
+			hklm.Close();
 		}
 		catch (Exception e)
 		{

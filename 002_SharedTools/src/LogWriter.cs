@@ -65,6 +65,7 @@ public static class LogWriter
 
 
 
+		LockSlim.EnterWriteLock();
 		// rotate log file if larger than MaxFileSize
 		try
 		{
@@ -87,8 +88,6 @@ public static class LogWriter
 			//ignored
 		}
 
-		// Rotation above runs outside this lock.
-		LockSlim.EnterWriteLock();
 		try
 		{
 			using (StreamWriter writer = new StreamWriter(FilePath + "\\" + FileName, true))
