@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Media.Effects;
 using System.Threading.Tasks;
 using System.ComponentModel;
 
@@ -16,7 +15,7 @@ namespace OneDriveCleanUp
         public MainWindow()
         {
             InitializeComponent();
-            this.Loaded += MainWindow_Loaded; ;
+            this.Loaded += MainWindow_Loaded;
         }
 
         protected override async void OnContentRendered(EventArgs e)
@@ -25,7 +24,7 @@ namespace OneDriveCleanUp
             await Loop();
         }
 
-        private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             Starter.mainWindow = this;
         }
@@ -35,7 +34,7 @@ namespace OneDriveCleanUp
             while (true)
             {
                 // Reloaded every cycle so setting changes apply without a restart.
-                ConfigHandler.GetConfiguration(typeof(OneDriveCleanUp.Starter.Config), false);
+                ConfigHandler.GetConfiguration(typeof(Starter.Config), false);
 
                 if (Starter.Config.Enabled)
                 {
