@@ -51,19 +51,6 @@ public static class LogWriter
 		logEntry += message;
 
 		string logPre = "";
-		foreach (string _ in logEntry.Split('\n'))
-		{
-			try
-			{
-				logPre = "".PadRight(0);
-			}
-			catch (Exception)
-			{
-				// ignored
-			}
-		}
-
-
 
 		LockSlim.EnterWriteLock();
 		// rotate log file if larger than MaxFileSize
