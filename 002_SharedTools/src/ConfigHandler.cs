@@ -37,18 +37,16 @@ public static class ConfigHandler
 						// DWORD integer.
 						if (value.GetType() == typeof(string))
 						{
-							// The target argument is ignored for static properties, so the Type
-							// passed here only fills that slot.
-							property.SetValue(typeof(string), value);
+							property.SetValue(null, value);
 						}
 						else if (property.PropertyType == typeof(bool))
 						{
 							// A DWORD of 1 gives true; 0 or any other number gives false.
-							property.SetValue(typeof(bool), ((int)value) == 1);
+							property.SetValue(null, (int)value == 1);
 						}
 						else
 						{
-							property.SetValue(typeof(int), ((int)value));
+							property.SetValue(null, (int)value);
 						}
 					}
 				}
@@ -72,7 +70,7 @@ public static class ConfigHandler
 			foreach (var property in properties)
 			{
 				LogWriter.Info(string.Format("Configuration: {0} = {1}", property.Name,
-					property.GetValue(property.PropertyType)));
+					property.GetValue(null)));
 			}
 		}
 	}
@@ -99,16 +97,16 @@ public static class ConfigHandler
 			{
 				if (property.PropertyType == typeof(string))
 				{
-					hklm.SetValue(property.Name, property.GetValue(typeof(string)), RegistryValueKind.String);
+					hklm.SetValue(property.Name, property.GetValue(null), RegistryValueKind.String);
 				}
 				else if (property.PropertyType == typeof(bool))
 				{
 					// Booleans are stored as DWORD 1 or 0 to match the read side.
-					hklm.SetValue(property.Name, (bool)property.GetValue(typeof(bool)) ? 1 : 0, RegistryValueKind.DWord);
+					hklm.SetValue(property.Name, (bool)property.GetValue(null) ? 1 : 0, RegistryValueKind.DWord);
 				}
 				else
 				{
-					hklm.SetValue(property.Name, property.GetValue(typeof(int)), RegistryValueKind.DWord);
+					hklm.SetValue(property.Name, property.GetValue(null), RegistryValueKind.DWord);
 				}
 			}
 			hklm.Close();
