@@ -85,10 +85,10 @@ public static class ConfigHandler
 
 	private static void SetValuesToRegistry
 	(
-		Type typeOf
+		Type configClass
 	)
 	{
-		PropertyInfo[] properties = typeOf.GetProperties();
+		PropertyInfo[] properties = configClass.GetProperties();
 		try
 		{
 			// Opens the key writable, creating it first when absent.
