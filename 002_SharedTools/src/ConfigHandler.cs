@@ -23,14 +23,14 @@ public static class ConfigHandler
 	{
 		PropertyInfo[] properties = configClass.GetProperties();
 		// A missing key leaves every property at its default value.
-		RegistryKey hklm = Registry.LocalMachine.OpenSubKey(RegKeyPolicyBase);
-		if (hklm != null)
+		RegistryKey policyKey = Registry.LocalMachine.OpenSubKey(RegKeyPolicyBase);
+		if (policyKey != null)
 		{
 			try
 			{
 				foreach (PropertyInfo property in properties)
 				{
-					object value = hklm.GetValue(property.Name);
+					object value = policyKey.GetValue(property.Name);
 					if (value != null)
 					{
 						// Registry strings are assigned directly; any other value is read as a
@@ -58,7 +58,7 @@ public static class ConfigHandler
 					LogWriter.Info("Cannot read configuration from registry, using default values: " + e.Message);
 				}
 			}
-			hklm.Close();
+			policyKey.Close();
 		}
 		else if (logConfig)
 		{
@@ -92,24 +92,24 @@ public static class ConfigHandler
 		try
 		{
 			// Opens the key writable, creating it first when absent.
-			RegistryKey hklm = Registry.LocalMachine.OpenSubKey(RegKeyPolicyBase, RegistryKeyPermissionCheck.ReadWriteSubTree) ?? Registry.LocalMachine.CreateSubKey(RegKeyPolicyBase, RegistryKeyPermissionCheck.ReadWriteSubTree);
+			RegistryKey policyKey = Registry.LocalMachine.OpenSubKey(RegKeyPolicyBase, RegistryKeyPermissionCheck.ReadWriteSubTree) ?? Registry.LocalMachine.CreateSubKey(RegKeyPolicyBase, RegistryKeyPermissionCheck.ReadWriteSubTree);
 			foreach (var property in properties)
 			{
 				if (property.PropertyType == typeof(string))
 				{
-					hklm.SetValue(property.Name, property.GetValue(null), RegistryValueKind.String);
+					policyKey.SetValue(property.Name, property.GetValue(null), RegistryValueKind.String);
 				}
 				else if (property.PropertyType == typeof(bool))
 				{
 					// Booleans are stored as DWORD 1 or 0 to match the read side.
-					hklm.SetValue(property.Name, (bool)property.GetValue(null) ? 1 : 0, RegistryValueKind.DWord);
+					policyKey.SetValue(property.Name, (bool)property.GetValue(null) ? 1 : 0, RegistryValueKind.DWord);
 				}
 				else
 				{
-					hklm.SetValue(property.Name, property.GetValue(null), RegistryValueKind.DWord);
+					policyKey.SetValue(property.Name, property.GetValue(null), RegistryValueKind.DWord);
 				}
 			}
-			hklm.Close();
+			policyKey.Close();
 		}
 		catch (Exception e)
 		{
